@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using HidLibrary;
+
+namespace VALTEVO.Configurator {
+    public class Configurator {
+        private const int MAX_DATA_READ_LEN = 62;
+
+        private ConfiguratorInterface iface;
+
+        private Configurator(ConfiguratorInterface iface) {
+            this.iface = iface;
+        }
+
+        public static Configurator Open(HidDevice dev) {
+            ConfiguratorInterface iface = new ConfiguratorInterface(dev);
+            if (iface.Open()) {
+                return new Configurator(iface);
+            }
+
+            return null;
+        }
+
+        public int GetConfigValueCount() {
+            ConfiguratorInterface iface = this.iface;
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.GET_CONFIG_VALUE_COUNT });
+            return bytes[1];
+        }
+
+        public byte[] ReadConfigValue(ushort index) {
+            byte[] bytes = new byte[] { (byte)ConfiguratorRequestCmd.READ_CONFIG_DATA };
+            byte[] test = iface.SendReceive(bytes.Concat(BitConverter.GetBytes(index)).ToArray());
+            if (test == null) {
+                   return null;
+			}
+			if (test[0] != (byte)ConfiguratorRequestCmd.READ_CONFIG_DATA) {
+                throw new Exception(Enum.GetName(typeof(ConfiguratorRequestResponse), (ConfiguratorRequestResponse)test[0]));
+            }
+            byte[] result = new byte[test[3]];
+            Array.Copy(test, 4, result, 0, result.Length);
+            return result;
+        }
+
+        public bool WriteConfigValue(ushort index, byte[] data) {
+            ConfiguratorInterface iface = this.iface;
+            var indexBytesConcat = new byte[] { (byte)ConfiguratorRequestCmd.WRITE_CONFIG_DATA }.Concat(BitConverter.GetBytes(index));
+
+            byte[] bytes = iface.SendReceive(indexBytesConcat.Concat(new byte[] { (byte)data.Length }).Concat(data).ToArray());
+            if (bytes == null) {
+                return false;
+            }
+            if (bytes[0] != (byte)ConfiguratorRequestCmd.WRITE_CONFIG_DATA) {
+                return false;
+            }
+            return true;
+        }
+
+        public bool JumpToUpdateAgent() {
+            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.JUMP_TO_UPDATE_AGENT });
+            return true;
+        }
+
+
+        public bool LoadConfigFromFlash() {
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.LOAD_CONFIG_FROM_FLASH });
+            if (bytes == null) {
+                return false;
+            }
+            if (bytes[0] != (byte)ConfiguratorRequestCmd.LOAD_CONFIG_FROM_FLASH) {
+                return false;
+            }
+            return true;
+        }
+
+        public bool StoreConfigToFlash() {
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.STORE_CONFIG_TO_FLASH });
+            if (bytes == null) {
+                return false;
+            }
+            if (bytes[0] != (byte)ConfiguratorRequestCmd.STORE_CONFIG_TO_FLASH) {
+                return false;
+            }
+            return true;
+        }
+
+        public bool IsInManufacturerMode() {
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.CONFIGURATOR_PASSWORD });
+            if (bytes == null) {
+                return false;
+            }
+            return bytes[1] == 0x01;
+        }
+
+        public bool SendPassword(string password) {
+            byte[] passwordBytes = Encoding.ASCII.GetBytes(password).Take(MAX_DATA_READ_LEN).ToArray(); // only read first 62 characters
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.CONFIGURATOR_PASSWORD }.Concat(passwordBytes).ToArray());
+            if (bytes == null) {
+                return false;
+            }
+            return bytes[1] == 0x01;
+        }
+
+        public void KillResetVector() {
+            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.KILL_RESET_VECTOR });
+        }
+
+        public void Reset() {
+            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.TRIGGER_SW_POR });
+        }
+
+        public byte[] ReadData(int address, int size) {
+            List<byte> data = new List<byte>();
+            int toReadCnt = size;
+            while (toReadCnt > 0) {
+                byte requestLen = (byte)(toReadCnt > MAX_DATA_READ_LEN ? MAX_DATA_READ_LEN : toReadCnt);
+                ConfiguratorInterface iface = this.iface;
+                byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.READ_MEMORY_RANGE }.Concat(BitConverter.GetBytes((UInt32)address)).ToArray().Concat(new byte[] { requestLen }).ToArray());
+                if (bytes[0] != (byte)ConfiguratorRequestCmd.READ_MEMORY_RANGE) {
+                    return null;
+				}
+                data.AddRange(bytes.Skip(1).Take(requestLen));
+                toReadCnt -= requestLen;
+            }
+            return data.ToArray();
+        }
+
+        public void Close() {
+            iface.Close();
+        }
+    }
+
+    [Serializable]
+    public class Selection {
+        public object Value;
+        public string Name;
+
+        public Selection() {
+        }
+        public Selection(object value, string name) {
+            Value = value;
+            Name = name;
+        }
+    }
+}
