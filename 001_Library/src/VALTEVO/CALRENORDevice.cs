@@ -63,7 +63,7 @@ namespace VALTEVO {
             pid = null;
             name = string.Empty;
             UpdateAgent.UpdateAgent ua;
-            if (dev.Attributes.VendorId == 0x25CB) {
+            if (dev.Attributes.VendorId == 0x25BB) {
                 if (dev.Attributes.ProductId == 0xFF) {
                     mode = DeviceMode.UpdateAgent;
                     ua = UpdateAgent.UpdateAgent.Open(dev);

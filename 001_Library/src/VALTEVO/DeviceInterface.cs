@@ -18,7 +18,7 @@ namespace VALTEVO {
                 int endOffset = serialNumberBytes.Length - 1;
                 for(int i = serialNumberBytes.Length - 1; i > 0; i--) {
                     if(serialNumberBytes[i] != 0) break;
-                    endOffset = serialNumberBytes.Length - i - 1;
+                    endOffset = i + 1;
                 }
                 return new string(Encoding.Unicode.GetChars(serialNumberBytes, 0, endOffset));
             } else {

@@ -107,7 +107,7 @@ namespace HIDConfigurator
                 StringBuilder path = new StringBuilder();
 
                 for (int i = 0; i < str.Length - 1; i++)
-                    path.Append(str[i] + "\\");
+                    path.Append(str[i] + Path.DirectorySeparatorChar);
 
                 return path.ToString();
             }
@@ -297,7 +297,7 @@ namespace HIDConfigurator
             {
                 switch (calrenorDevice.Mode)
                 {
-                    case DeviceMode.Configurator:
+                    case DeviceMode.Normal:
                         updateConfigPage();
 
                         tabControlDevice.TabPages.Add(tabPageConfig);
@@ -577,7 +577,7 @@ namespace HIDConfigurator
 
             workerFirmwareUpgrade.ReportProgress(10);
 
-            if (calrenorDevice.Mode == DeviceMode.Configurator)
+            if (calrenorDevice.Mode == DeviceMode.Normal)
             {
                 Configurator cfg = Configurator.Open(calrenorDevice.HidDevice);
                 if (cfg != null)
@@ -619,7 +619,7 @@ namespace HIDConfigurator
                             ua.Restart();
                             ua.Close();
 
-                            if (calrenorDevice.WaitForMode(DeviceMode.Configurator, 10000))
+                            if (calrenorDevice.WaitForMode(DeviceMode.Normal, 10000))
                                 logFirmwareUpdate("Firmware update successful.");
 
                             e.Result = true;

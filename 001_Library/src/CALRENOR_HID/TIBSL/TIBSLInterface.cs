@@ -268,7 +268,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
         {
             if (password.Length != 32)
                 throw new ArgumentException("password must be 32 bytes");
-            Byte[] send = new Byte[] { (Byte)TIBSLCommand.RXPassword }.Concat(password).ToArray();
+            Byte[] send = new Byte[] { (Byte)TIBSLRequest.RXPassword }.Concat(password).ToArray();
             Byte[] rec = SendReceive(send);
             if (rec != null && rec.Length > 0)
             {
@@ -276,7 +276,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
                 if (resp == TIBSLResponse.Message)
                 {
                     TIBSLMessage mess = (TIBSLMessage)rec[1];
-                    if (mess == TIBSLMessage.HeaderCorrect)
+                    if (mess == TIBSLMessage.Success)
                         return true;
                 }
             }
@@ -294,7 +294,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
 
             while (bytesWritten < block.Data.Length)
             {
-                Byte[] head = new Byte[] { (Byte)TIBSLCommand.RXDataBlockFast, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF) };
+                Byte[] head = new Byte[] { (Byte)TIBSLRequest.RXDataBlockFast, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF) };
                 Byte[] toSend = block.Data.Skip(bytesWritten).Take(BSL_BUFFER_SIZE-4).ToArray();
                 if (!Send(head.Concat(toSend).ToArray()))
                     return false;
@@ -313,7 +313,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
         /// <returns>True if succesful, false otherwise</returns>
         public bool LoadPC(UInt32 address)
         {
-            Byte[] send = new Byte[] { (Byte)TIBSLCommand.LoadPC, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF) };
+            Byte[] send = new Byte[] { (Byte)TIBSLRequest.LoadPC, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF) };
             return Send(send);
         }
 
@@ -323,7 +323,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
         /// <returns>4 bytes: The first 2 status bytes, 3rd byte: BSl FW revision, and 4th byte Hardware revision</returns>
         public Byte[] TXBSLVersion()
         {
-            Byte[] send = new Byte[] { (Byte)TIBSLCommand.TXBSLVersion };
+            Byte[] send = new Byte[] { (Byte)TIBSLRequest.TXBSLVersion };
             return SendReceive(send);
         }
 
@@ -339,7 +339,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
             while (data.Count < length)
             {
                 short thisblock = (short)((length - data.Count) < 61 ? (length - data.Count) : 61);
-                Byte[] send = new Byte[] { (Byte)TIBSLCommand.TXDataBlock, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF), (Byte)(thisblock & 0xFF), (Byte)((thisblock >> 8) & 0xFF) };
+                Byte[] send = new Byte[] { (Byte)TIBSLRequest.TXDataBlock, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF), (Byte)(thisblock & 0xFF), (Byte)((thisblock >> 8) & 0xFF) };
                 data.AddRange(SendReceive(send).Skip(1).ToArray());
                 address += (UInt32)thisblock;
             }
@@ -351,7 +351,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
         /// </summary>
         public void MassErase()
         {
-            Byte[] send = new Byte[] { (Byte)TIBSLCommand.EraseAll };
+            Byte[] send = new Byte[] { (Byte)TIBSLRequest.MassErase };
             SendReceive(send);
         }
 

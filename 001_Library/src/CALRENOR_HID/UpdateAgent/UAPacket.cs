@@ -69,9 +69,9 @@ namespace VALTEVO.UpdateAgent
             if (raw == null)
             {
                 this.raw = new byte[3];
-                this.raw[0] = (byte)UAResponse.Status;
+                this.raw[0] = (byte)UAResponse.RS_ERROR;
                 this.raw[1] = 0x01; // one data byte: unknown error
-                this.raw[2] = (byte)UAStatusMessages.UnknownError;
+                this.raw[2] = (byte)UAErrorEnum.ERROR_RESPONSE_TIMEOUT;
                 return;
             }
             if (!Enum.IsDefined(typeof(UAResponse), raw[0]))

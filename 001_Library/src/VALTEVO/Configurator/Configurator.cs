@@ -25,17 +25,17 @@ namespace VALTEVO.Configurator {
 
         public int GetConfigValueCount() {
             ConfiguratorInterface iface = this.iface;
-            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.GET_CONFIG_VALUE_COUNT });
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_COUNT });
             return bytes[1];
         }
 
         public byte[] ReadConfigValue(ushort index) {
-            byte[] bytes = new byte[] { (byte)ConfiguratorRequestCmd.READ_CONFIG_DATA };
+            byte[] bytes = new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_READ };
             byte[] test = iface.SendReceive(bytes.Concat(BitConverter.GetBytes(index)).ToArray());
             if (test == null) {
                    return null;
 			}
-			if (test[0] != (byte)ConfiguratorRequestCmd.READ_CONFIG_DATA) {
+			if (test[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_READ) {
                 throw new Exception(Enum.GetName(typeof(ConfiguratorRequestResponse), (ConfiguratorRequestResponse)test[0]));
             }
             byte[] result = new byte[test[3]];
@@ -45,48 +45,48 @@ namespace VALTEVO.Configurator {
 
         public bool WriteConfigValue(ushort index, byte[] data) {
             ConfiguratorInterface iface = this.iface;
-            var indexBytesConcat = new byte[] { (byte)ConfiguratorRequestCmd.WRITE_CONFIG_DATA }.Concat(BitConverter.GetBytes(index));
+            var indexBytesConcat = new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_WRITE }.Concat(BitConverter.GetBytes(index));
 
             byte[] bytes = iface.SendReceive(indexBytesConcat.Concat(new byte[] { (byte)data.Length }).Concat(data).ToArray());
             if (bytes == null) {
                 return false;
             }
-            if (bytes[0] != (byte)ConfiguratorRequestCmd.WRITE_CONFIG_DATA) {
+            if (bytes[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_WRITE) {
                 return false;
             }
             return true;
         }
 
         public bool JumpToUpdateAgent() {
-            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.JUMP_TO_UPDATE_AGENT });
+            iface.Send(new byte[] { (byte)ConfiguratorRequestResponse.CMD_ENTER_BSL });
             return true;
         }
 
 
         public bool LoadConfigFromFlash() {
-            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.LOAD_CONFIG_FROM_FLASH });
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_LOAD });
             if (bytes == null) {
                 return false;
             }
-            if (bytes[0] != (byte)ConfiguratorRequestCmd.LOAD_CONFIG_FROM_FLASH) {
+            if (bytes[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_LOAD) {
                 return false;
             }
             return true;
         }
 
         public bool StoreConfigToFlash() {
-            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.STORE_CONFIG_TO_FLASH });
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_STORE });
             if (bytes == null) {
                 return false;
             }
-            if (bytes[0] != (byte)ConfiguratorRequestCmd.STORE_CONFIG_TO_FLASH) {
+            if (bytes[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_STORE) {
                 return false;
             }
             return true;
         }
 
         public bool IsInManufacturerMode() {
-            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.CONFIGURATOR_PASSWORD });
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_PASSWORD });
             if (bytes == null) {
                 return false;
             }
@@ -95,7 +95,7 @@ namespace VALTEVO.Configurator {
 
         public bool SendPassword(string password) {
             byte[] passwordBytes = Encoding.ASCII.GetBytes(password).Take(MAX_DATA_READ_LEN).ToArray(); // only read first 62 characters
-            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.CONFIGURATOR_PASSWORD }.Concat(passwordBytes).ToArray());
+            byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_PASSWORD }.Concat(passwordBytes).ToArray());
             if (bytes == null) {
                 return false;
             }
@@ -103,11 +103,11 @@ namespace VALTEVO.Configurator {
         }
 
         public void KillResetVector() {
-            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.KILL_RESET_VECTOR });
+            iface.Send(new byte[] { (byte)ConfiguratorRequestResponse.CMD_KILL_RESET_VECTOR });
         }
 
         public void Reset() {
-            iface.Send(new byte[] { (byte)ConfiguratorRequestCmd.TRIGGER_SW_POR });
+            iface.Send(new byte[] { (byte)ConfiguratorRequestResponse.CMD_RESET });
         }
 
         public byte[] ReadData(int address, int size) {
@@ -116,12 +116,13 @@ namespace VALTEVO.Configurator {
             while (toReadCnt > 0) {
                 byte requestLen = (byte)(toReadCnt > MAX_DATA_READ_LEN ? MAX_DATA_READ_LEN : toReadCnt);
                 ConfiguratorInterface iface = this.iface;
-                byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestCmd.READ_MEMORY_RANGE }.Concat(BitConverter.GetBytes((UInt32)address)).ToArray().Concat(new byte[] { requestLen }).ToArray());
-                if (bytes[0] != (byte)ConfiguratorRequestCmd.READ_MEMORY_RANGE) {
+                byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_DATA_READ }.Concat(BitConverter.GetBytes((UInt32)address)).ToArray().Concat(new byte[] { requestLen }).ToArray());
+                if (bytes[0] != (byte)ConfiguratorRequestResponse.CMD_DATA_READ) {
                     return null;
 				}
                 data.AddRange(bytes.Skip(1).Take(requestLen));
                 toReadCnt -= requestLen;
+                address += requestLen;
             }
             return data.ToArray();
         }

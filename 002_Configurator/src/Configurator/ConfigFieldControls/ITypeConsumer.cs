@@ -1,0 +1,9 @@
+using System;
+
+namespace HIDConfigurator.ConfigFieldControls
+{
+    public interface ITypeConsumer
+    {
+        Type[] GetAcceptedTypes();
+    }
+}
