@@ -1,6 +1,7 @@
 // Stand-in for the HidLibrary package, which the registry here does not serve: only the types and members that
 // the project calls. There is no USB device here either, so the devices it finds are the simulated ones of
 // SimulatedDevices.cs, read from SimulatedDevices.txt.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -51,6 +52,7 @@ namespace HidLibrary
     {
         private readonly SimulatedDevice device;
         private readonly int generation;
+        private int opened;
 
         internal HidDevice(SimulatedDevice device)
         {
@@ -64,19 +66,27 @@ namespace HidLibrary
         public HidDeviceAttributes Attributes { get; private set; }
         public HidDeviceCapabilities Capabilities { get; private set; }
         public string DevicePath { get; private set; }
-        public bool IsOpen { get; private set; }
+
+        /// <summary>Open while any of its users has it open: the program opens one HidDevice from several threads.</summary>
+        public bool IsOpen
+        {
+            get { lock (this) return opened > 0; }
+        }
 
         /// <summary>False once the device has left or re-enumerated in another mode.</summary>
         public bool IsConnected { get { return device.IsConnected(generation); } }
 
         public void OpenDevice()
         {
-            IsOpen = IsConnected;
+            lock (this)
+                if (IsConnected)
+                    opened++;
         }
 
         public void CloseDevice()
         {
-            IsOpen = false;
+            lock (this)
+                opened = Math.Max(opened - 1, 0);
         }
 
         public HidReport CreateReport()

@@ -94,6 +94,7 @@ namespace VALTEVO
                 String key = DeviceInterface.GetSerial(dev);
                 if (key != null)
                 {
+                    availableSerials.Add(key);
                     // add the device
                     if (!devices.ContainsKey(key))
                     {
