@@ -46,7 +46,7 @@ namespace HIDConfigurator.Tests
         /// <summary>The folder the program reads DeviceData/ and unlock.txt from: under the test runner, the test host's.</summary>
         protected static string ProgramFolder { get { return MainForm.getExePath(); } }
 
-        protected void Start(string unlock = null, string devices = "SimulatedDevices.txt")
+        protected void Start(string unlock = null)
         {
             Directory.CreateDirectory(ProgramFolder + "DeviceData");
             if (Path.GetFullPath(ProgramFolder) != Path.GetFullPath(Here))
@@ -54,7 +54,7 @@ namespace HIDConfigurator.Tests
             File.Delete(ProgramFolder + "unlock.txt");
             if (unlock != null)
                 File.WriteAllText(ProgramFolder + "unlock.txt", unlock);
-            SimulatedDevices.Load(Path.Combine(Here, devices));
+            SimulatedDevices.Load(Path.Combine(Here, "SimulatedDevices.txt"));
             form = Do(() =>
             {
                 MainForm f = new MainForm();
