@@ -37,6 +37,8 @@ namespace HIDConfigurator.Tests
             Assert.False(c.WriteConfigValue(1, new byte[] { 1 }));
             c.KillResetVector();
             c.Reset();
+            Assert.Equal(-1, c.GetConfigValueCount()); // the device has left: no answer
+            Assert.Null(c.ReadData(0x8404, 128));
             c.Close();
             WaitForDevice("CAL-0001", TIBSLInterface.VENDOR_ID, TIBSLInterface.PRODUCT_ID);
 
@@ -71,6 +73,7 @@ namespace HIDConfigurator.Tests
             Assert.Equal(image[1].Data, ua.ReadData((int)image[1].Address, image[1].Data.Length));
             Assert.True(ua.ValidateFirmware());
             ua.Restart();
+            Assert.Null(ua.GetChallenge()); // the device has left: no answer
             ua.Close();
             Assert.True(WaitForMode(manager, device, DeviceMode.Normal));
             Assert.Equal((ushort)0x1002, device.Pid);
@@ -138,6 +141,9 @@ namespace HIDConfigurator.Tests
             Assert.Throws<ArgumentException>(() => bsl.RXPassword(new byte[16]));
             Assert.False(bsl.RXPassword(new byte[32]));
             Assert.True(bsl.RXPassword(BlankBslPassword));
+            Assert.Null(bsl.TXDataBlock(0xFFE0, 32)); // the ROM BSL answers with a message, not data
+            bsl.LoadPC(0x4400);
+            Assert.Null(bsl.TXDataBlock(0xFFE0, 32)); // the device has left: no answer
         }
 
         [Fact]

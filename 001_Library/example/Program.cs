@@ -78,8 +78,11 @@ namespace VALTEVO.Example
             foreach (DataBlock block in image)
                 bsl.RXDataBlockFast(block);
             foreach (DataBlock block in image)
-                if (!bsl.TXDataBlock(block.Address, (short)block.Data.Length).SequenceEqual(block.Data))
+            {
+                byte[] read = bsl.TXDataBlock(block.Address, (short)block.Data.Length);
+                if (read == null || !read.SequenceEqual(block.Data))
                     return Fail("Verification failed at 0x" + block.Address.ToString("X4"));
+            }
             Console.Write("BSL version: ");
             TIBSLInterface.print(bsl.TXBSLVersion());
 

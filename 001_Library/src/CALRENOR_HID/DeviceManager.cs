@@ -82,63 +82,68 @@ namespace VALTEVO
             mutex.ReleaseMutex();
             if (updateMaybeLocked) return;
 
-            List<HidDevice> available = new List<HidDevice>();
-            available.AddRange(HidDevices.Enumerate(0x25BB).
-                Where(dev => dev.Capabilities.Usage == 1 && dev.Capabilities.UsagePage == unchecked((int)0xFFFFFF00)));
-            available.AddRange(HidDevices.Enumerate(TIBSLInterface.VENDOR_ID, TIBSLInterface.PRODUCT_ID));
-
-            List<String> availableSerials = new List<string>();
-
-            foreach (HidDevice dev in available)
+            try
             {
-                String key = DeviceInterface.GetSerial(dev);
-                if (key != null)
-                {
-                    availableSerials.Add(key);
-                    // add the device
-                    if (!devices.ContainsKey(key))
-                    {
-                        devices.Add(key, new CALRENORDevice(this,  dev, key));
-                    }
-                    else if (devices[key].HidDevice.DevicePath != dev.DevicePath)
-                    {
-                        devices[key] = new CALRENORDevice(this, dev, key);
-                    }
+                List<HidDevice> available = new List<HidDevice>();
+                available.AddRange(HidDevices.Enumerate(0x25BB).
+                    Where(dev => dev.Capabilities.Usage == 1 && dev.Capabilities.UsagePage == unchecked((int)0xFFFFFF00)));
+                available.AddRange(HidDevices.Enumerate(TIBSLInterface.VENDOR_ID, TIBSLInterface.PRODUCT_ID));
 
-                    CALRENORDevice thisDev = devices[key];
-                    thisDev.RemovalTime = DateTime.MaxValue;
-                    thisDev.Update(dev);
-                }
-            }
+                List<String> availableSerials = new List<string>();
 
-            DateTime now = DateTime.Now;
-            TimeSpan gracePeriod = new TimeSpan(0, 0, 30);
-            List<String> removed = new List<string>();
-            foreach (string key in devices.Keys)
-            {
-                if (!availableSerials.Contains(key))
+                foreach (HidDevice dev in available)
                 {
-                    // this device is not avaalble mark where it's been removed
-                    if (devices[key].RemovalTime > now)
+                    String key = DeviceInterface.GetSerial(dev);
+                    if (key != null)
                     {
-                        devices[key].RemovalTime = now;
-                    }
-                    // it's already marked for removal check grace period
-                    else if (devices[key].RemovalTime < now - gracePeriod)
-                    {
-                        removed.Add(key);
+                        availableSerials.Add(key);
+                        // add the device
+                        if (!devices.ContainsKey(key))
+                        {
+                            devices.Add(key, new CALRENORDevice(this,  dev, key));
+                        }
+                        else if (devices[key].HidDevice.DevicePath != dev.DevicePath)
+                        {
+                            devices[key] = new CALRENORDevice(this, dev, key);
+                        }
+
+                        CALRENORDevice thisDev = devices[key];
+                        thisDev.RemovalTime = DateTime.MaxValue;
+                        thisDev.Update(dev);
                     }
                 }
-            }
 
-            foreach (string key in removed)
+                DateTime now = DateTime.Now;
+                TimeSpan gracePeriod = new TimeSpan(0, 0, 30);
+                List<String> removed = new List<string>();
+                foreach (string key in devices.Keys)
+                {
+                    if (!availableSerials.Contains(key))
+                    {
+                        // this device is not avaalble mark where it's been removed
+                        if (devices[key].RemovalTime > now)
+                        {
+                            devices[key].RemovalTime = now;
+                        }
+                        // it's already marked for removal check grace period
+                        else if (devices[key].RemovalTime < now - gracePeriod)
+                        {
+                            removed.Add(key);
+                        }
+                    }
+                }
+
+                foreach (string key in removed)
+                {
+                    devices.Remove(key);
+                }
+            }
+            finally
             {
-                devices.Remove(key);
+                mutex.WaitOne();
+                this.updateInProgress = false;
+                mutex.ReleaseMutex();
             }
-
-            mutex.WaitOne();
-            this.updateInProgress = false;
-            mutex.ReleaseMutex();
         }
     }
 

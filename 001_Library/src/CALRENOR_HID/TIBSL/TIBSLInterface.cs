@@ -332,7 +332,7 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
         /// </summary>
         /// <param name="address">Start address for data</param>
         /// <param name="length">Length of data to send in bytes.</param>
-        /// <returns>The data read (without the status response bytes)</returns>
+        /// <returns>The data read (without the status response bytes), or null if a block was not answered with data</returns>
         public Byte[] TXDataBlock(UInt32 address, short length)
         {
             List<Byte> data = new List<Byte>();
@@ -340,7 +340,10 @@ FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF FF ";
             {
                 short thisblock = (short)((length - data.Count) < 61 ? (length - data.Count) : 61);
                 Byte[] send = new Byte[] { (Byte)TIBSLRequest.TXDataBlock, (Byte)(address & 0xFF), (Byte)((address >> 8) & 0xFF), (Byte)((address >> 16) & 0xFF), (Byte)(thisblock & 0xFF), (Byte)((thisblock >> 8) & 0xFF) };
-                data.AddRange(SendReceive(send).Skip(1).ToArray());
+                Byte[] rec = SendReceive(send);
+                if (rec == null || rec.Length < 2 || (TIBSLResponse)rec[0] != TIBSLResponse.DataTransmission)
+                    return null;
+                data.AddRange(rec.Skip(1).ToArray());
                 address += (UInt32)thisblock;
             }
             return data.ToArray();

@@ -266,6 +266,8 @@ namespace VALTEVO.UpdateAgent
         public string GetChallenge()
         {
             UAPacket p = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_PASSWORD_CHALLENGE)).RawPacketData));
+            if (p.Response != UAResponse.RS_SUCCESS)
+                return null;
             return Encoding.ASCII.GetString(p.Data, 0, 6);
         }
 

@@ -26,6 +26,9 @@ namespace VALTEVO.Configurator {
         public int GetConfigValueCount() {
             ConfiguratorInterface iface = this.iface;
             byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_COUNT });
+            if (bytes == null) {
+                return -1;
+            }
             return bytes[1];
         }
 
@@ -117,7 +120,7 @@ namespace VALTEVO.Configurator {
                 byte requestLen = (byte)(toReadCnt > MAX_DATA_READ_LEN ? MAX_DATA_READ_LEN : toReadCnt);
                 ConfiguratorInterface iface = this.iface;
                 byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_DATA_READ }.Concat(BitConverter.GetBytes((UInt32)address)).ToArray().Concat(new byte[] { requestLen }).ToArray());
-                if (bytes[0] != (byte)ConfiguratorRequestResponse.CMD_DATA_READ) {
+                if (bytes == null || bytes[0] != (byte)ConfiguratorRequestResponse.CMD_DATA_READ) {
                     return null;
 				}
                 data.AddRange(bytes.Skip(1).Take(requestLen));
