@@ -51,11 +51,12 @@ namespace HIDConfigurator.Tests
         [Fact]
         public void J3_WriteSendsTheControlsAndReadFillsThemFromTheDevice()
         {
-            Start();
+            Start(unlock: "calrenor");
             Select("CAL-0001");
             Do(() => Row<NumericUpDown>("Button Backlight Brightness").Value = 1500);
             Do(() => Row<ComboBox>("Keyboard Layout").SelectedIndex = 2);
             Do(() => Row<CheckBox>("Key Beep").Checked = false);
+            Do(() => Row<TextBox>("Hardware Key").Text = "ABCDEF0"); // odd digits: the device refuses the 3 bytes
             Click("buttonCfgWrite");
             Assert.Equal("Write successful", Status);
 
@@ -67,6 +68,7 @@ namespace HIDConfigurator.Tests
             Assert.Equal(1500, Do(() => Row<NumericUpDown>("Button Backlight Brightness").Value));
             Assert.Equal("French", Do(() => Row<ComboBox>("Keyboard Layout").Text));
             Assert.False(Do(() => Row<CheckBox>("Key Beep").Checked));
+            Assert.Equal("DEADBEEF", Do(() => Row<TextBox>("Hardware Key").Text));
         }
 
         [Fact]
@@ -157,14 +159,18 @@ namespace HIDConfigurator.Tests
             Assert.False(Do(() => Row<ComboBox>("Keyboard Layout", dialog).Enabled));
             Click("btnConfirm", dialog);
             WaitFor(() => !dialog.Visible);
-
-            dialog = ClickForDialog<LoadDefaultsForm>("buttonConfigDevice");
-            Click("btnCancel", dialog);
             WaitFor(() =>
             {
                 Front(Find<Button>("buttonCfgRead")).PerformClick();
                 return Row<NumericUpDown>("Button Backlight Brightness").Value == 200 && Status == "Read successful";
             });
+
+            HidDevice device = Do(() => ((ListItem)Find<ListBox>("listBoxDevices").SelectedItem).CALRENORDevice.HidDevice);
+            dialog = ClickForDialog<LoadDefaultsForm>("buttonConfigDevice");
+            Click("btnCancel", dialog);
+            WaitFor(() => !device.IsOpen, 5000);
+            Click("buttonCfgRead");
+            Assert.Equal(200, Do(() => Row<NumericUpDown>("Button Backlight Brightness").Value));
         }
 
         [Fact]
@@ -185,6 +191,11 @@ namespace HIDConfigurator.Tests
         {
             Start();
             Select("CAL-0001");
+            string empty = Path.Combine(Path.GetTempPath(), "empty.uabin");
+            File.WriteAllText(empty, "");
+            Update(empty);
+            WaitFor(() => Log.StartsWith("Firmware update failed: "));
+
             Update(MakeImage(4098));
             WaitFor(() => Log == "Firmware binary is for another product. Aborting");
 

@@ -80,7 +80,8 @@ namespace HIDConfigurator
             ConfigField field;
             DefaultSet selectedDefaultSet = this.info.DefaultSets[defSetIndex];
             this.configFields.Clear();
-            this.tableLayoutPanelConfig.Controls.Clear();
+            while (this.tableLayoutPanelConfig.Controls.Count > 0)
+                this.tableLayoutPanelConfig.Controls[0].Dispose();
             int i = 0;
             foreach (DefaultValue value in selectedDefaultSet.DefaultValues)
             {
@@ -171,7 +172,7 @@ namespace HIDConfigurator
                 {
                     throw new ArgumentException("Hex string " + valueString + " contains non hex characters.");
                 }
-                if (valueString.Length < 2 && valueString.Length % 2 != 0)
+                if (valueString.Length < 2 || valueString.Length % 2 != 0)
                 {
                     throw new ArgumentException("Hex string " + valueString + " has invalid length.");
                 }
@@ -187,6 +188,10 @@ namespace HIDConfigurator
             if (disposing && (this.components != null))
             {
                 this.components.Dispose();
+            }
+            if (disposing && (this.devConfig != null) && (base.DialogResult != DialogResult.OK))
+            {
+                this.devConfig.Close(); // Confirm closes it itself
             }
             base.Dispose(disposing);
         }

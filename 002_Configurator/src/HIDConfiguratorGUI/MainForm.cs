@@ -214,6 +214,7 @@ namespace HIDConfigurator
                 label.AutoSize = true;
                 label.Text = "Unknown product id 0x" + calrenorDevice.HidDevice.Attributes.ProductHexId + ".";
                 tableLayoutPanelConfig.Controls.Add(label);
+                c.Close();
                 return;
             }
 
@@ -264,6 +265,7 @@ namespace HIDConfigurator
                     configFields.Add(configField);
                 }
             }
+            c.Close();
 
             foreach (RowStyle rs in tableLayoutPanelConfig.RowStyles)
             {
@@ -665,6 +667,9 @@ namespace HIDConfigurator
             buttonUpdateFirmware.Enabled = val;
 
             progressBarFirmwareUpdate.Value = 0;
+
+            if (e.Error != null)
+                logFirmwareUpdate("Firmware update failed: " + e.Error.Message);
         }
 
         void tabControlDevice_Selecting(object sender, TabControlCancelEventArgs e)
@@ -754,6 +759,7 @@ namespace HIDConfigurator
                 } 
                 else
                 {
+                    c.Close();
                     log("Backlight field not found.");
                 }
 
@@ -815,6 +821,7 @@ namespace HIDConfigurator
 
                 LoadDefaultsForm frmDefaults = new LoadDefaultsForm(calrenorDevice, knownControls, configFieldIds);
                 frmDefaults.ShowDialog();
+                frmDefaults.Dispose();
             }
             catch (Exception ex)
             {

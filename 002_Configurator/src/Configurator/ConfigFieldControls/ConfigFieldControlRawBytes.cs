@@ -34,7 +34,7 @@ namespace HIDConfigurator.ConfigFieldControls
             string hex = new string(this.Text.ToUpper().Where(x => hexchars.Contains(x)).ToArray());
             if (hex.Length >= 2)
             {
-                return Enumerable.Range(0, hex.Length).Where(x => x % 2 == 0).Select(x => Convert.ToByte(hex.Substring(x, 2), 16)).ToArray();
+                return Enumerable.Range(0, hex.Length - 1).Where(x => x % 2 == 0).Select(x => Convert.ToByte(hex.Substring(x, 2), 16)).ToArray();
             }
             return new byte[0];
         }
