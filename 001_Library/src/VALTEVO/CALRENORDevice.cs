@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 
 using VALTEVO.Configurator;
+using VALTEVO.TIBSL;
 using VALTEVO.UpdateAgent;
 using HidLibrary;
 
@@ -63,8 +64,8 @@ namespace VALTEVO {
             pid = null;
             name = string.Empty;
             UpdateAgent.UpdateAgent ua;
-            if (dev.Attributes.VendorId == 0x25BB) {
-                if (dev.Attributes.ProductId == 0xFF) {
+            if (dev.Attributes.VendorId == UAInterface.VENDOR_ID) {
+                if (dev.Attributes.ProductId == UAInterface.PRODUCT_ID) {
                     mode = DeviceMode.UpdateAgent;
                     ua = UpdateAgent.UpdateAgent.Open(dev);
                     if (ua != null) {
@@ -76,7 +77,7 @@ namespace VALTEVO {
                     mode = DeviceMode.Normal;
                     pid = (ushort)dev.Attributes.ProductId;
                 }
-            } else if (dev.Attributes.VendorId == 0x2047 && dev.Attributes.ProductId == 0x200) {
+            } else if (dev.Attributes.VendorId == TIBSLInterface.VENDOR_ID && dev.Attributes.ProductId == TIBSLInterface.PRODUCT_ID) {
                 mode = DeviceMode.BSL;
             }
             string pidHexStr;

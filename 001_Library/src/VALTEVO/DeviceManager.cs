@@ -8,6 +8,7 @@ using HidLibrary;
 
 using VALTEVO.Configurator;
 using VALTEVO.TIBSL;
+using VALTEVO.UpdateAgent;
 
 using System.Windows.Forms;
 
@@ -66,7 +67,7 @@ namespace VALTEVO
         public static List<HidDevice> GetDevices()
         {
             List<HidDevice> ret = new List<HidDevice>();
-            ret.AddRange(HidDevices.Enumerate(0x25BB).
+            ret.AddRange(HidDevices.Enumerate(UAInterface.VENDOR_ID).
                 Where(dev => dev.Capabilities.Usage == 1 && dev.Capabilities.UsagePage == unchecked((int)0xFFFFFF00)));
             ret.AddRange(HidDevices.Enumerate(TIBSLInterface.VENDOR_ID, TIBSLInterface.PRODUCT_ID));
 
@@ -85,7 +86,7 @@ namespace VALTEVO
             try
             {
                 List<HidDevice> available = new List<HidDevice>();
-                available.AddRange(HidDevices.Enumerate(0x25BB).
+                available.AddRange(HidDevices.Enumerate(UAInterface.VENDOR_ID).
                     Where(dev => dev.Capabilities.Usage == 1 && dev.Capabilities.UsagePage == unchecked((int)0xFFFFFF00)));
                 available.AddRange(HidDevices.Enumerate(TIBSLInterface.VENDOR_ID, TIBSLInterface.PRODUCT_ID));
 

@@ -70,7 +70,7 @@ namespace VALTEVO.UpdateAgent
             {
                 this.raw = new byte[3];
                 this.raw[0] = (byte)UAResponse.RS_ERROR;
-                this.raw[1] = 0x01; // one data byte: unknown error
+                this.raw[1] = 0x01; // one data byte: response timeout
                 this.raw[2] = (byte)UAErrorEnum.ERROR_RESPONSE_TIMEOUT;
                 return;
             }

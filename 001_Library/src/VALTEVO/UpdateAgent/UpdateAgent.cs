@@ -21,7 +21,7 @@ namespace VALTEVO.UpdateAgent
 
         public static IEnumerable<HidDevice> FindDevices()
         {
-            return HidDevices.Enumerate(0x25BB, new int[] { UAInterface.PRODUCT_ID });
+            return HidDevices.Enumerate(UAInterface.VENDOR_ID, new int[] { UAInterface.PRODUCT_ID });
         }
 
         public static UpdateAgent Open(HidDevice dev)
@@ -186,7 +186,7 @@ namespace VALTEVO.UpdateAgent
             {
                 lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_WRITE, data.Skip(i).Take(UA_MAX_READ_SIZE).ToArray())).RawPacketData));
 
-                if ((byte)lastResponse.Response != 0)
+                if (lastResponse.Response != UAResponse.RS_SUCCESS)
                     return false;
             }
             return true;
@@ -196,7 +196,7 @@ namespace VALTEVO.UpdateAgent
         {
             lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_SETADDR, BitConverter.GetBytes(bl.Address))).RawPacketData));
 
-            if ((byte)lastResponse.Response != 0)
+            if (lastResponse.Response != UAResponse.RS_SUCCESS)
                 return false;
 
             return writeData(bl.Data);
@@ -217,12 +217,12 @@ namespace VALTEVO.UpdateAgent
         {
             lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_WIPE_DEVINFO)).RawPacketData));
 
-            if ((byte)lastResponse.Response != 0)
+            if (lastResponse.Response != UAResponse.RS_SUCCESS)
                 return false;
 
             lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_SETADDR_DEVINFO)).RawPacketData));
 
-            if ((byte)lastResponse.Response != 0)
+            if (lastResponse.Response != UAResponse.RS_SUCCESS)
                 return false;
 
             return writeData(createDeviceInfo(info.ProductID));
@@ -232,12 +232,12 @@ namespace VALTEVO.UpdateAgent
         {
             lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_SETADDR_DEVINFO)).RawPacketData));
 
-            if ((byte)lastResponse.Response != 0)
+            if (lastResponse.Response != UAResponse.RS_SUCCESS)
                 return null;
 
             lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_READ, (byte)4)).RawPacketData));
 
-            if ((byte)lastResponse.Response != 0)
+            if (lastResponse.Response != UAResponse.RS_SUCCESS)
                 return null;
 
             return BitConverter.ToUInt16(lastResponse.Data, 0);
@@ -249,11 +249,11 @@ namespace VALTEVO.UpdateAgent
 
             int readbytes = size;
             List<byte> mem = new List<byte>();
-            while ((byte)lastResponse.Response == 0 && readbytes > 0)
+            while (lastResponse.Response == UAResponse.RS_SUCCESS && readbytes > 0)
             {
                 byte request_size = (byte)((readbytes > UA_MAX_READ_SIZE) ? UA_MAX_READ_SIZE : readbytes);
                 lastResponse = new UAPacket(iface.SendReceive((new UAPacket(UARequest.REQ_READ, request_size)).RawPacketData));
-                if ((byte)lastResponse.Response == 0)
+                if (lastResponse.Response == UAResponse.RS_SUCCESS)
                 {
                     readbytes -= request_size;
                     mem.AddRange(lastResponse.Data);
