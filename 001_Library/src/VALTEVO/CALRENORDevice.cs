@@ -84,8 +84,7 @@ namespace VALTEVO {
             StringBuilder nameBuilder = new StringBuilder();
             if (pid.HasValue && manager.KnownDeviceTypes.ContainsKey(pid.Value)) {
                 configInfo = manager.KnownDeviceTypes[pid.Value];
-                int pidInt = pid.Value;
-                pidHexStr = pidInt.ToString("X04").ToUpper();
+                pidHexStr = pid.Value.ToString("X04");
                 foreach (ProductInfo info in configInfo.Products) {
                     if (pidHexStr.Equals(info.Pid.ToUpper())) {
                         name = info.Name;

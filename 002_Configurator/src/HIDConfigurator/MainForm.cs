@@ -40,7 +40,7 @@ namespace HIDConfigurator
             InitializeComponent();
 
             var ver = Assembly.GetExecutingAssembly().GetName().Version;
-            Text = Text + " v" + ver.Major + "." + ver.Minor + "." + ver.Build; ;
+            Text = Text + " v" + ver.Major + "." + ver.Minor + "." + ver.Build;
 
             deviceDataPath = getExePath() + "DeviceData";
             configFields = new List<ConfigField>();
@@ -373,7 +373,6 @@ namespace HIDConfigurator
                     try
                     {
                         byte[] rawData = c.ReadConfigValue(field.Info.Id);
-                        Type t = Type.GetType(field.Info.Type);
 
                         field.Control.SetValue(rawData);
 
@@ -524,11 +523,9 @@ namespace HIDConfigurator
             ListItem item = (ListItem)listBoxDevices.Items[listBoxDevices.SelectedIndex];
             CALRENORDevice calrenorDevice = item.CALRENORDevice;
 
-            bool val = false;
-
-            listBoxDevices.Enabled = val;
-            buttonBrowseFirmware.Enabled = val;
-            buttonUpdateFirmware.Enabled = val;
+            listBoxDevices.Enabled = false;
+            buttonBrowseFirmware.Enabled = false;
+            buttonUpdateFirmware.Enabled = false;
 
             textBoxFirmwareUpdateLog.ResetText();
 
@@ -660,11 +657,9 @@ namespace HIDConfigurator
 
         void workerFirmwareUpgrade_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool val = true;
-
-            listBoxDevices.Enabled = val;
-            buttonBrowseFirmware.Enabled = val;
-            buttonUpdateFirmware.Enabled = val;
+            listBoxDevices.Enabled = true;
+            buttonBrowseFirmware.Enabled = true;
+            buttonUpdateFirmware.Enabled = true;
 
             progressBarFirmwareUpdate.Value = 0;
 

@@ -24,7 +24,6 @@ namespace VALTEVO.Configurator {
         }
 
         public int GetConfigValueCount() {
-            ConfiguratorInterface iface = this.iface;
             byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_COUNT });
             if (bytes == null) {
                 return -1;
@@ -34,20 +33,19 @@ namespace VALTEVO.Configurator {
 
         public byte[] ReadConfigValue(ushort index) {
             byte[] bytes = new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_READ };
-            byte[] test = iface.SendReceive(bytes.Concat(BitConverter.GetBytes(index)).ToArray());
-            if (test == null) {
+            byte[] response = iface.SendReceive(bytes.Concat(BitConverter.GetBytes(index)).ToArray());
+            if (response == null) {
                    return null;
 			}
-			if (test[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_READ) {
-                throw new Exception(Enum.GetName(typeof(ConfiguratorRequestResponse), (ConfiguratorRequestResponse)test[0]));
+			if (response[0] != (byte)ConfiguratorRequestResponse.CMD_CFG_READ) {
+                throw new Exception(Enum.GetName(typeof(ConfiguratorRequestResponse), (ConfiguratorRequestResponse)response[0]));
             }
-            byte[] result = new byte[test[3]];
-            Array.Copy(test, 4, result, 0, result.Length);
+            byte[] result = new byte[response[3]];
+            Array.Copy(response, 4, result, 0, result.Length);
             return result;
         }
 
         public bool WriteConfigValue(ushort index, byte[] data) {
-            ConfiguratorInterface iface = this.iface;
             var indexBytesConcat = new byte[] { (byte)ConfiguratorRequestResponse.CMD_CFG_WRITE }.Concat(BitConverter.GetBytes(index));
 
             byte[] bytes = iface.SendReceive(indexBytesConcat.Concat(new byte[] { (byte)data.Length }).Concat(data).ToArray());
@@ -118,8 +116,7 @@ namespace VALTEVO.Configurator {
             int toReadCnt = size;
             while (toReadCnt > 0) {
                 byte requestLen = (byte)(toReadCnt > MAX_DATA_READ_LEN ? MAX_DATA_READ_LEN : toReadCnt);
-                ConfiguratorInterface iface = this.iface;
-                byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_DATA_READ }.Concat(BitConverter.GetBytes((UInt32)address)).ToArray().Concat(new byte[] { requestLen }).ToArray());
+                byte[] bytes = iface.SendReceive(new byte[] { (byte)ConfiguratorRequestResponse.CMD_DATA_READ }.Concat(BitConverter.GetBytes((UInt32)address)).Concat(new byte[] { requestLen }).ToArray());
                 if (bytes == null || bytes[0] != (byte)ConfiguratorRequestResponse.CMD_DATA_READ) {
                     return null;
 				}

@@ -19,7 +19,7 @@ namespace HIDConfigurator.ConfigFieldControls
             this.Enabled = !isReadonly;
 
             this.selections = (Selection[])values;
-            foreach (Selection value in (Selection[])values)
+            foreach (Selection value in selections)
             {
                 ComboBoxHelper.ComboBoxOption opt = new ComboBoxHelper.ComboBoxOption(value.Value, value.Name);
                 this.Items.Add(opt);
@@ -69,8 +69,7 @@ namespace HIDConfigurator.ConfigFieldControls
 
             if (selected != null)
             {
-                int SelectedIndex = Array.IndexOf(selections, selected);
-                this.SelectedIndex = SelectedIndex;
+                this.SelectedIndex = Array.IndexOf(selections, selected);
             }
             else
             {
