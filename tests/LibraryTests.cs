@@ -25,7 +25,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L1_ConfiguratorCountsReadsMemoryJumpsAndKillsItsResetVector()
+        public void ConfiguratorCountsReadsMemoryJumpsAndKillsItsResetVector()
         {
             Configurator c = Configurator.Open(Device("CAL-0001"));
             Assert.Equal(6, c.GetConfigValueCount());
@@ -48,7 +48,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L2_UpdateAgentOfAJumpingDeviceTakesDeviceInfoAndFirmware()
+        public void UpdateAgentOfAJumpingDeviceTakesDeviceInfoAndFirmware()
         {
             DeviceManager manager = new DeviceManager();
             Assert.True(manager.ReadConfigs(Path.Combine(Here, "DeviceData")));
@@ -87,7 +87,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L3_UpdateImageCarriesAHeaderWithBothCrcsAndMergesAdjacentBlocks()
+        public void UpdateImageCarriesAHeaderWithBothCrcsAndMergesAdjacentBlocks()
         {
             Crc16Ccitt crc = new Crc16Ccitt();
             crc.Init();
@@ -125,7 +125,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L4_ExampleProgramsABlankDeviceThroughTheBslAndItStartsInTheUpdateAgent()
+        public void ExampleProgramsABlankDeviceThroughTheBslAndItStartsInTheUpdateAgent()
         {
             Assert.Equal(0, VALTEVO.Example.Program.Main(new[] { "bsl", Path.Combine(Here, "firmware.txt") }));
             UpdateAgent ua = UpdateAgent.Open(WaitForDevice("CAL-0003", UAInterface.VENDOR_ID, UAInterface.PRODUCT_ID));
@@ -134,7 +134,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L4_WrongBslPasswordIsRefused()
+        public void WrongBslPasswordIsRefused()
         {
             TIBSLInterface bsl = new TIBSLInterface(Device("CAL-0003"));
             bsl.Open();
@@ -147,7 +147,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void L5_ProductDefinitionsRoundTripAndMapProductIds()
+        public void ProductDefinitionsRoundTripAndMapProductIds()
         {
             ConfigInfo info = new ConfigInfo();
             info.Products.Add(new ProductInfo("2002", "Test Pad"));

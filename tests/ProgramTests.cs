@@ -9,7 +9,7 @@ namespace HIDConfigurator.Tests
     public class ProgramTests : ProgramTest
     {
         [Fact]
-        public void J1_MainWindowListsTheDevicesAndPicksUpOneThatArrives()
+        public void MainWindowListsTheDevicesAndPicksUpOneThatArrives()
         {
             Start();
             Assert.Equal(new[] { "Blank device - CAL-0003", "CALRENOR Button Panel - CAL-0001", "CALRENOR Button Panel [UA] - CAL-0002", "Unknown device - CAL-0004" },
@@ -22,7 +22,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J2_NormalDeviceShowsEachFieldWithItsControlAndValue()
+        public void NormalDeviceShowsEachFieldWithItsControlAndValue()
         {
             Start();
             Select("CAL-0001");
@@ -37,7 +37,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J2_UnknownProductAndUpdateAgentWithoutValidFirmwareAreReportedAtSelection()
+        public void UnknownProductAndUpdateAgentWithoutValidFirmwareAreReportedAtSelection()
         {
             Start();
             Select("CAL-0004");
@@ -49,7 +49,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J3_WriteSendsTheControlsAndReadFillsThemFromTheDevice()
+        public void WriteSendsTheControlsAndReadFillsThemFromTheDevice()
         {
             Start(unlock: "calrenor");
             Select("CAL-0001");
@@ -72,7 +72,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J4_StoreWritesToFlashOncePerPowerCycleAndLoadBringsItBack()
+        public void StoreWritesToFlashOncePerPowerCycleAndLoadBringsItBack()
         {
             Start();
             Select("CAL-0001");
@@ -90,7 +90,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J5_UnlockShowsTheProtectedFieldsOnlyForTheRightPassword()
+        public void UnlockShowsTheProtectedFieldsOnlyForTheRightPassword()
         {
             Start();
             Select("CAL-0001");
@@ -111,7 +111,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J5_UnlockFileBesideTheProgramUnlocksAtSelection()
+        public void UnlockFileBesideTheProgramUnlocksAtSelection()
         {
             Start(unlock: "calrenor");
             Select("CAL-0001");
@@ -120,7 +120,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J6_IdentifyBlinksTheBacklightAndResetFallsBackToFlash()
+        public void IdentifyBlinksTheBacklightAndResetFallsBackToFlash()
         {
             Start();
             Select("CAL-0004");
@@ -143,7 +143,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J7_ConfigureDeviceWritesTheChosenDefaultSetAndCancelChangesNothing()
+        public void ConfigureDeviceWritesTheChosenDefaultSetAndCancelChangesNothing()
         {
             Start();
             Select("CAL-0001");
@@ -174,7 +174,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J8_FirmwareUpdateOfANormalModeDevice()
+        public void FirmwareUpdateOfANormalModeDevice()
         {
             Start();
             Select("CAL-0001");
@@ -187,7 +187,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J8_FirmwareForAnotherProductOrWithABadCrcIsRefused()
+        public void FirmwareForAnotherProductOrWithABadCrcIsRefused()
         {
             Start();
             Select("CAL-0001");
@@ -208,7 +208,7 @@ namespace HIDConfigurator.Tests
         }
 
         [Fact]
-        public void J9_ADefinitionThatCannotBeReadIsReported()
+        public void ADefinitionThatCannotBeReadIsReported()
         {
             string broken = Path.Combine(ProgramFolder, "DeviceData", "Broken.xml");
             Directory.CreateDirectory(Path.GetDirectoryName(broken));
