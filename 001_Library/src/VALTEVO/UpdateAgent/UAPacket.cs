@@ -56,7 +56,7 @@ namespace VALTEVO.UpdateAgent
             raw[1] = dataLen;
             for (int i = 0; i < MAXDATASIZE; i++)
             {
-                raw[i + 2] = (byte)0xFF;
+                raw[i + 2] = 0xFF;
             }
         }
 
